@@ -1,0 +1,9 @@
+using Calvivan.Wpf.Core.Controls;
+
+namespace Calvivan.Wpf.Core.Views
+{
+    public class ViewBase : ControlBase
+    {
+
+    }
+}
