@@ -6,12 +6,14 @@
  * OnApplyTemplate runs.
  */
 using Calvivan.Wpf.Core.Views;
+using Calvivan.Wpf.Core.Visual;
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
+using ViewBase = Calvivan.Wpf.Core.Views.ViewBase;
 
 namespace Calvivan.Wpf.Core.Controls
 {
