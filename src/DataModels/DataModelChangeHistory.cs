@@ -151,7 +151,7 @@ namespace Calvivan.Wpf.Core.DataModels
                      l1edmValue = l1q?.FirstOrDefault((edm) => edm.GetTrackedHashCode(true) == l2edmValue.GetTrackedHashCode(true));
 
                   if (l1edmValue == null) {
-                     EditableDataModelChangeHistoryEntry temp = CompareEditableDataModel(null, l2edmValue, includeUnchanged, true);
+                     EditableDataModelChangeHistoryEntry temp = CompareEditableDataModel(null, l2edmValue, includeUnchanged, applyHistoryToModel);
                      temp.PropertyName = i.ToString();
                      temp.PropertyValueType = l2edmValue.GetType();
                      temp.PropertyOwnerType = l2.GetType();

@@ -395,7 +395,7 @@ namespace Calvivan.Wpf.Core.DataModels
             {
                 bool hasChanges = false;
                 if (_originalPropertyValues
-                    .Where(i => i.Value != GetValue(i.Key))
+                    .Where(i => !Equals(i.Value, GetValue(i.Key)))
                     .Count() > 0)
                 { hasChanges = true; }
                 else
@@ -470,7 +470,6 @@ namespace Calvivan.Wpf.Core.DataModels
             for (int i = 0; i < _originalPropertyValues.Count; i++)
             {
                 DependencyProperty originalTrackedProperty = _originalPropertyValues.ElementAt(i).Key;
-                DependencyPropertyKey dependencyPropertyKey = _trackedPropertyKeys.FirstOrDefault(tpk => tpk.DependencyProperty == originalTrackedProperty);
                 object originalValue = DeepCopyPropertyValue(_originalPropertyValues.ElementAt(i).Value);
                 if (originalValue is INotifyCollectionChanged nccsender)
                 {
@@ -522,8 +521,7 @@ namespace Calvivan.Wpf.Core.DataModels
                         }
                     }
                 }
-                if (dependencyPropertyKey is not null) { SetValue(dependencyPropertyKey, originalValue); }
-                else { SetValue(originalTrackedProperty, originalValue); }
+                SetTrackedValue(originalTrackedProperty, originalValue);
             }
             OnRevertChanges();
             UpdateValidity();
@@ -532,6 +530,13 @@ namespace Calvivan.Wpf.Core.DataModels
             ChangesReverted?.Invoke();
         }
         protected virtual void OnRevertChanges() { }
+        // Sets a tracked property, through its key when it was registered read-only
+        internal void SetTrackedValue(DependencyProperty trackedProperty, object value)
+        {
+            DependencyPropertyKey dependencyPropertyKey = _trackedPropertyKeys.FirstOrDefault(tpk => tpk.DependencyProperty == trackedProperty);
+            if (dependencyPropertyKey is not null) { SetValue(dependencyPropertyKey, value); }
+            else { SetValue(trackedProperty, value); }
+        }
         public void SaveChanges()
         {
             ChangesSaving?.Invoke();

@@ -42,7 +42,7 @@ namespace Calvivan.Wpf.Core.XamlExtensions
                 .Cast<object>()
                 .Select(enumValue => new EnumerationMember
                 {
-                    Value = enumValue.ToString(),
+                    Value = enumValue,
                     Description = GetEnumDescription(enumValue)
                 })
                 .ToArray();

@@ -111,7 +111,7 @@ namespace Calvivan.Wpf.Core.DataModels.Extensions
                     }
                 }
 
-                original.SetValue(originalTrackedProperty, originalPropertyValue);
+                original.SetTrackedValue(originalTrackedProperty, originalPropertyValue);
             }
             original.UpdateValidity();
             // Validity is computed from the restored values first, and then HasChanges is reset so
@@ -146,7 +146,7 @@ namespace Calvivan.Wpf.Core.DataModels.Extensions
             // Order are dropped.
             var trackedProperties = (fi.GetValue(null) as List<DependencyProperty>).Where(dp => dp.OwnerType.IsAssignableFrom(typeof(T))).ToList();
             for (int i = 0; i < trackedProperties.Count; ++i)
-                clone.SetValue(trackedProperties[i], editableDataModel.DeepCopyPropertyValue(editableDataModel.GetValue(trackedProperties[i])));
+                clone.SetTrackedValue(trackedProperties[i], editableDataModel.DeepCopyPropertyValue(editableDataModel.GetValue(trackedProperties[i])));
 
             return clone.Initialize();
         }

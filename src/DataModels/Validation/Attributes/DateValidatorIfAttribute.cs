@@ -11,7 +11,7 @@ namespace Calvivan.Wpf.Core.DataModels.Validation.Attributes
       protected override ValidationResult IsValid(object value, ValidationContext validationContext) {
          if (!string.IsNullOrWhiteSpace(PropertyName)) {
             object dependentValue = validationContext.ObjectType.GetProperty(PropertyName).GetValue(validationContext.ObjectInstance, null);
-            if (PropertyValue.Equals(dependentValue))
+            if (Equals(PropertyValue, dependentValue))
                return base.IsValid(value, validationContext);
          }
 
