@@ -45,6 +45,8 @@ namespace Calvivan.Wpf.Core.DataModels
         #region State
         // Property values before changes
         internal Dictionary<DependencyProperty, object> _originalPropertyValues;
+        // The collection changed handler that each tracked collection property holds now
+        private Dictionary<DependencyProperty, NotifyCollectionChangedEventHandler> _collectionChangedHandlers;
         // Track changes made to properties
         internal bool _canTrack = false;
         /// <summary>
@@ -100,6 +102,7 @@ namespace Calvivan.Wpf.Core.DataModels
         {
             ValidationErrors = new Dictionary<string, string>();
             _originalPropertyValues = new Dictionary<DependencyProperty, object>();
+            _collectionChangedHandlers = new Dictionary<DependencyProperty, NotifyCollectionChangedEventHandler>();
         }
         #endregion
         // Change management
@@ -130,7 +133,7 @@ namespace Calvivan.Wpf.Core.DataModels
                 {
                     NotifyCollectionChangedEventHandler nccehandler = delegate (object sender, NotifyCollectionChangedEventArgs e)
                     {
-                        if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Reset)
+                        if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace || e.Action == NotifyCollectionChangedAction.Reset)
                         {
                             for (int oi = 0; oi < e.OldItems?.Count; oi++)
                             {
@@ -161,7 +164,7 @@ namespace Calvivan.Wpf.Core.DataModels
                     };
                     if (v is IDictionary editableDataModelDictionary)
                     {
-                        IEnumerable<EditableDataModel> edms = editableDataModelDictionary.Values.Cast<EditableDataModel>();
+                        IEnumerable<EditableDataModel> edms = editableDataModelDictionary.Values.OfType<EditableDataModel>();
                         if (!(edms is null))
                         {
                             for (int j = 0; j < edms.Count(); j++)
@@ -176,11 +179,12 @@ namespace Calvivan.Wpf.Core.DataModels
                     }
                     else if (v is IEnumerable editableDataModelEnumerable)
                     {
-                        IEnumerable<EditableDataModel> edms = editableDataModelEnumerable.Cast<EditableDataModel>();
+                        IEnumerable<EditableDataModel> edms = editableDataModelEnumerable.OfType<EditableDataModel>();
                         if (!(edms is null))
                         {
-                            ncp.CollectionChanged -= nccehandler;
+                            ncp.CollectionChanged -= _collectionChangedHandlers.GetValueOrDefault(p);
                             ncp.CollectionChanged += nccehandler;
+                            _collectionChangedHandlers[p] = nccehandler;
 
                             for (int j = 0; j < edms.Count(); j++)
                             {
@@ -310,7 +314,7 @@ namespace Calvivan.Wpf.Core.DataModels
                     // Notify Collection Changed event handler which sets proper subscriptions to EDM and raises change event
                     NotifyCollectionChangedEventHandler nccehandler = delegate (object sender, NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs)
                     {
-                        if (notifyCollectionChangedEventArgs.Action == NotifyCollectionChangedAction.Remove || notifyCollectionChangedEventArgs.Action == NotifyCollectionChangedAction.Reset)
+                        if (notifyCollectionChangedEventArgs.Action == NotifyCollectionChangedAction.Remove || notifyCollectionChangedEventArgs.Action == NotifyCollectionChangedAction.Replace || notifyCollectionChangedEventArgs.Action == NotifyCollectionChangedAction.Reset)
                         {
                             for (int oi = 0; oi < notifyCollectionChangedEventArgs.OldItems?.Count; oi++)
                             {
@@ -343,17 +347,18 @@ namespace Calvivan.Wpf.Core.DataModels
                     if (e.OldValue is IEnumerable oEnumerable)
                     {
                         if (e.OldValue is INotifyCollectionChanged && oEnumerable.Cast<EditableDataModel>() is not null)
-                        { (e.OldValue as INotifyCollectionChanged).CollectionChanged -= nccehandler; }
+                        { (e.OldValue as INotifyCollectionChanged).CollectionChanged -= editableDataModel._collectionChangedHandlers.GetValueOrDefault(e.Property); }
                     }
                     if (e.NewValue is IEnumerable nEnumerable)
                     {
                         if (e.NewValue is INotifyCollectionChanged notifier)
                         {
-                            IEnumerable<EditableDataModel> editableDataModels = nEnumerable.Cast<EditableDataModel>();
+                            IEnumerable<EditableDataModel> editableDataModels = nEnumerable.OfType<EditableDataModel>();
                             if (!(editableDataModels is null))
                             {
                                 notifier.CollectionChanged -= nccehandler;
                                 notifier.CollectionChanged += nccehandler;
+                                editableDataModel._collectionChangedHandlers[e.Property] = nccehandler;
                                 for (int i = 0; i < editableDataModels.Count(); i++)
                                 {
                                     editableDataModels.ElementAt(i).ValidityChanged -= editableDataModel.editableDataModel_ValidityChanged;
@@ -363,6 +368,19 @@ namespace Calvivan.Wpf.Core.DataModels
                                 }
                             }
                         }
+                    }
+                    // Watch for changes to a child model, and stop watching the one it replaces
+                    if (e.OldValue is EditableDataModel oldChildModel)
+                    {
+                        oldChildModel.ValidityChanged -= editableDataModel.editableDataModel_ValidityChanged;
+                        oldChildModel.ModelPropertyChanged -= editableDataModel.EditableDataModel_ModelPropertyChanged;
+                    }
+                    if (e.NewValue is EditableDataModel newChildModel)
+                    {
+                        newChildModel.ValidityChanged -= editableDataModel.editableDataModel_ValidityChanged;
+                        newChildModel.ModelPropertyChanged -= editableDataModel.EditableDataModel_ModelPropertyChanged;
+                        newChildModel.ValidityChanged += editableDataModel.editableDataModel_ValidityChanged;
+                        newChildModel.ModelPropertyChanged += editableDataModel.EditableDataModel_ModelPropertyChanged;
                     }
 
                     editableDataModel.CheckChanges();
@@ -388,14 +406,15 @@ namespace Calvivan.Wpf.Core.DataModels
             ModelPropertyChanged?.Invoke(p, newValue);
         }
         // Determines whether or not any tracked properties have changed since EndInit was called each and any time
-        // a tracked dependency property is changed
+        // a tracked dependency property is changed. Collections and models are held as deep copies, so they
+        // compare by their tracked values
         internal void CheckChanges()
         {
             if (_canTrack)
             {
                 bool hasChanges = false;
                 if (_originalPropertyValues
-                    .Where(i => !Equals(i.Value, GetValue(i.Key)))
+                    .Where(i => !Equals(i.Value, GetValue(i.Key)) && (!(i.Value is IList || i.Value is EditableDataModel) || GetValue(i.Key) is null || GetTrackedHashCode(i.Value) != GetTrackedHashCode(GetValue(i.Key))))
                     .Count() > 0)
                 { hasChanges = true; }
                 else
@@ -419,7 +438,7 @@ namespace Calvivan.Wpf.Core.DataModels
                                     hasChanges = true;
                                     break;
                                 }
-                                if (dst[j] != src[j])
+                                if (src[j] is null || GetTrackedHashCode(dst[j]) != GetTrackedHashCode(src[j]))
                                 {
                                     hasChanges = true;
                                     break;
@@ -441,7 +460,7 @@ namespace Calvivan.Wpf.Core.DataModels
             bool isValid = true;
             for (int i = 0; i < _trackedProperties.Count; i++)
             {
-                if (_trackedProperties[i].OwnerType != GetType()) { continue; }
+                if (!_trackedProperties[i].OwnerType.IsAssignableFrom(GetType())) { continue; }
                 object o = GetValue(_trackedProperties[i]);
                 if (o is IEnumerable<EditableDataModel> oel)
                 {
@@ -476,7 +495,7 @@ namespace Calvivan.Wpf.Core.DataModels
                     // Notify Collection Changed event handler which sets proper subscriptions to EDM and raises change event
                     NotifyCollectionChangedEventHandler nccehandler = delegate (object sender, NotifyCollectionChangedEventArgs e)
                     {
-                        if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Reset)
+                        if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace || e.Action == NotifyCollectionChangedAction.Reset)
                         {
                             for (int oi = 0; oi < e.OldItems?.Count; oi++)
                             {
@@ -511,6 +530,7 @@ namespace Calvivan.Wpf.Core.DataModels
                     {
                         nccsender.CollectionChanged -= nccehandler;
                         nccsender.CollectionChanged += nccehandler;
+                        _collectionChangedHandlers[originalTrackedProperty] = nccehandler;
 
                         for (int j = 0; j < editableDataModelCollection.Count(); j++)
                         {
@@ -520,6 +540,11 @@ namespace Calvivan.Wpf.Core.DataModels
                             editableDataModelCollection.ElementAt(j).ModelPropertyChanged += EditableDataModel_ModelPropertyChanged;
                         }
                     }
+                }
+                if (originalValue is EditableDataModel originalModel)
+                {
+                    originalModel.ValidityChanged += editableDataModel_ValidityChanged;
+                    originalModel.ModelPropertyChanged += EditableDataModel_ModelPropertyChanged;
                 }
                 SetTrackedValue(originalTrackedProperty, originalValue);
             }
@@ -577,7 +602,14 @@ namespace Calvivan.Wpf.Core.DataModels
         object ICloneable.Clone() => DeepCopyPropertyValue(this);
         public static T Clone<T>(T editableDataModel, bool preserveChanges = false) where T : EditableDataModel
         {
-            if (preserveChanges) return ((ICloneable)editableDataModel).Clone() as T;
+            if (preserveChanges)
+            {
+                // The copy keeps the source's original values, so that its changes stay changes
+                T clone = ((ICloneable)editableDataModel).Clone() as T;
+                clone._originalPropertyValues = editableDataModel._originalPropertyValues.ToDictionary(o => o.Key, o => editableDataModel.DeepCopyPropertyValue(o.Value));
+                clone.CheckChanges();
+                return clone;
+            }
             return EditableDataModel.Initialize(((ICloneable)editableDataModel).Clone() as T);
         }
         internal object DeepCopyPropertyValue(object objSource)
@@ -665,7 +697,7 @@ namespace Calvivan.Wpf.Core.DataModels
                     {
                         for (int i = 0; i < list.Count; i++)
                         {
-                            hashCode = (hashCode * -1521134295) + GetTrackedHashCode(list[i], ignoreLists);
+                            hashCode = (hashCode * -1521134295) + (list[i] is null ? 0 : GetTrackedHashCode(list[i], ignoreLists));
                         }
                     }
                 }

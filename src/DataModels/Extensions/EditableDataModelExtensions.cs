@@ -61,11 +61,11 @@ namespace Calvivan.Wpf.Core.DataModels.Extensions
                 // ModelPropertyChanged for this property.
                 Action<object, NotifyCollectionChangedEventArgs> propertyHandler = (sender, e) =>
                 {
-                    // Removed items stop reporting validity and property changes to the source
-                    // model.
-                    if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Reset)
+                    // Removed and replaced items stop reporting validity and property changes to the
+                    // source model. A Reset carries no old items.
+                    if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace || e.Action == NotifyCollectionChangedAction.Reset)
                     {
-                        for (int k = 0; k < e.OldItems.Count; k++)
+                        for (int k = 0; k < e.OldItems?.Count; k++)
                             if (e.OldItems[k] is EditableDataModel item)
                             {
                                 item.ValidityChanged -= editableDataModel.editableDataModel_ValidityChanged;
@@ -159,10 +159,9 @@ namespace Calvivan.Wpf.Core.DataModels.Extensions
         /// <returns>A clone of the editableDataModel.</returns>
         public static T Clone<T>(this T editableDataModel, bool preserveChanges = false) where T : EditableDataModel
         {
-            // With preserveChanges, the ICloneable copy is returned as it is; otherwise it passes
-            // through EditableDataModel.Initialize first. A copy that is not a T becomes null
-            // through the as cast.
-            return preserveChanges ? ((ICloneable)editableDataModel).Clone() as T : EditableDataModel.Initialize((((ICloneable)editableDataModel).Clone() as T));
+            // The static EditableDataModel.Clone makes the copy: with preserveChanges it keeps the
+            // source's original values; otherwise it passes through EditableDataModel.Initialize.
+            return EditableDataModel.Clone(editableDataModel, preserveChanges);
         }
 
         #endregion Extensions
