@@ -117,7 +117,7 @@ namespace Calvivan.Wpf.Core.DataModels
                   EditableDataModel l2edmValue;
                   if (idAttribute != null) {
                      idPropertyInfo = l1edmValue.GetType().GetProperty(idAttribute.Name);
-                     l2edmValue = l2q?.FirstOrDefault((edm) => edm.GetType().GetProperty(idAttribute.Name).GetValue(edm).Equals(idPropertyInfo.GetValue(l1edmValue)));
+                     l2edmValue = l2q?.FirstOrDefault((edm) => Equals(edm.GetType().GetProperty(idAttribute.Name).GetValue(edm), idPropertyInfo.GetValue(l1edmValue)));
                   } else
                      l2edmValue = l2q?.FirstOrDefault((edm) => edm.GetTrackedHashCode(true) == l1edmValue.GetTrackedHashCode(true));
 
@@ -146,7 +146,7 @@ namespace Calvivan.Wpf.Core.DataModels
                   EditableDataModel l1edmValue;
                   if (idAttribute != null) {
                      idPropertyInfo = l2edmValue.GetType().GetProperty(idAttribute.Name);
-                     l1edmValue = l1q?.FirstOrDefault((edm) => edm.GetType().GetProperty(idAttribute.Name).GetValue(edm).Equals(idPropertyInfo.GetValue(l2edmValue)));
+                     l1edmValue = l1q?.FirstOrDefault((edm) => Equals(edm.GetType().GetProperty(idAttribute.Name).GetValue(edm), idPropertyInfo.GetValue(l2edmValue)));
                   } else
                      l1edmValue = l1q?.FirstOrDefault((edm) => edm.GetTrackedHashCode(true) == l2edmValue.GetTrackedHashCode(true));
 
@@ -167,7 +167,7 @@ namespace Calvivan.Wpf.Core.DataModels
                      temp.OldValue = l1edmValue;
                      temp.NewValue = l2edmValue;
 
-                     if (temp.ChangeType == ChangeTypes.Modified) {
+                     if (temp.ChangeType != ChangeTypes.None) {
                         history.ChangedItems.Add(temp);
                      }
                   }
