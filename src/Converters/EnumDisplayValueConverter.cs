@@ -19,8 +19,9 @@ namespace Calvivan.Wpf.Core.Converters
 			{
 				Enum baseValue = value as Enum;
 				// Reads the DescriptionAttribute on the enum field whose name matches the value;
-				// the result is null when none is declared.
-				DescriptionAttribute displayAttribute = baseValue.GetType().GetField(baseValue.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute;
+				// the result is null when none is declared, or when no field has that name (combined
+				// flags, an undefined number).
+				DescriptionAttribute displayAttribute = baseValue.GetType().GetField(baseValue.ToString())?.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute;
 				switch (parameter?.ToString())
 				{
 					case "Description":

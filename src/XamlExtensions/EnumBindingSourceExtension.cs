@@ -38,7 +38,8 @@ namespace Calvivan.Wpf.Core.XamlExtensions
             if (_enumType == null)
                 throw new InvalidOperationException("The EnumType must be specified.");
 
-            return Enum.GetValues(EnumType)
+            // A nullable enum type lists the members of its enum
+            return Enum.GetValues(Nullable.GetUnderlyingType(_enumType) ?? _enumType)
                 .Cast<object>()
                 .Select(enumValue => new EnumerationMember
                 {
@@ -52,7 +53,7 @@ namespace Calvivan.Wpf.Core.XamlExtensions
         {
             string retString = enumValue.ToString();
 
-            if (EnumType.GetField(enumValue.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() is DescriptionAttribute descriptionAttribute)
+            if (enumValue.GetType().GetField(enumValue.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() is DescriptionAttribute descriptionAttribute)
             {
                 retString = descriptionAttribute.Description;
             }
