@@ -49,31 +49,28 @@ namespace Calvivan.Wpf.Core.DataModels
 
          Type edmType = edm1?.GetType() ?? edm2?.GetType();
 
-         List<DependencyProperty> depProps = ((List<DependencyProperty>)typeof(EditableDataModel).GetField(
-            "_trackedProperties",
-            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static
-            ).GetValue(null)).Where(dp => dp.OwnerType.IsAssignableFrom(edmType)).ToList();
+         List<DependencyProperty> depProps = EditableDataModel._trackedProperties.Where(dp => dp.OwnerType.IsAssignableFrom(edmType)).ToList();
 
          for (int i = 0; i < depProps.Count; i++) {
-            object v = ((DependencyObject)edm1)?.GetValue(depProps[i]);
-            object o = ((DependencyObject)edm2)?.GetValue(depProps[i]);
+            object oldValue = edm1?.GetValue(depProps[i]);
+            object newValue = edm2?.GetValue(depProps[i]);
 
-            EditableDataModelChangeHistoryEntry temp;
+            EditableDataModelChangeHistoryEntry entry;
             if (typeof(EditableDataModel).IsAssignableFrom(depProps[i].PropertyType))
-               temp = CompareEditableDataModel((EditableDataModel)v, (EditableDataModel)o, includeUnchanged, applyHistoryToModel);
+               entry = CompareEditableDataModel((EditableDataModel)oldValue, (EditableDataModel)newValue, includeUnchanged, applyHistoryToModel);
             else if (typeof(IList).IsAssignableFrom(depProps[i].PropertyType))
-               temp = CompareLists((IList)v, (IList)o, includeUnchanged, applyHistoryToModel);
+               entry = CompareLists((IList)oldValue, (IList)newValue, includeUnchanged, applyHistoryToModel);
             else
-               temp = CompareValues(v, o);
+               entry = CompareValues(oldValue, newValue);
 
-            temp.PropertyName = depProps[i].Name;
-            temp.PropertyValueType = v?.GetType() ?? o?.GetType();
-            temp.PropertyOwnerType = edm1?.GetType() ?? edm2?.GetType();
-            temp.OldValue = v;
-            temp.NewValue = o;
+            entry.PropertyName = depProps[i].Name;
+            entry.PropertyValueType = oldValue?.GetType() ?? newValue?.GetType();
+            entry.PropertyOwnerType = edm1?.GetType() ?? edm2?.GetType();
+            entry.OldValue = oldValue;
+            entry.NewValue = newValue;
 
-            if (temp.ChangeType != ChangeTypes.None || includeUnchanged)
-               history.ChangedItems.Add(temp);
+            if (entry.ChangeType != ChangeTypes.None || includeUnchanged)
+               history.ChangedItems.Add(entry);
          }
 
          history.PropertyValueType = edm1?.GetType() ?? edm2?.GetType();
@@ -94,8 +91,8 @@ namespace Calvivan.Wpf.Core.DataModels
             history.ChangeType = ChangeTypes.Modified;
 
          if (applyHistoryToModel) {
-            ((DependencyObject)edm1)?.SetValue(AttachedProperties.ChangeHistoryProperty, history);
-            ((DependencyObject)edm2)?.SetValue(AttachedProperties.ChangeHistoryProperty, history);
+            edm1?.SetValue(AttachedProperties.ChangeHistoryProperty, history);
+            edm2?.SetValue(AttachedProperties.ChangeHistoryProperty, history);
          }
 
          return history;
@@ -107,69 +104,63 @@ namespace Calvivan.Wpf.Core.DataModels
 
          #region Original
          for (int i = 0; i < l1?.Count; i++) {
-            if (l1?.Cast<EditableDataModel>() is IEnumerable<EditableDataModel> l1q) {
-               object l1o = l1[i];
-               if (l1o is EditableDataModel l1edmValue) {
-                  System.Reflection.PropertyInfo idPropertyInfo;
-                  IEnumerable<EditableDataModel> l2q = l2?.Cast<EditableDataModel>();
-                  IdPropertyAttribute idAttribute = l1edmValue.GetType().GetCustomAttribute<IdPropertyAttribute>();
+            if (l1[i] is EditableDataModel l1edmValue) {
+               PropertyInfo idPropertyInfo;
+               IEnumerable<EditableDataModel> l2q = l2?.Cast<EditableDataModel>();
+               IdPropertyAttribute idAttribute = l1edmValue.GetType().GetCustomAttribute<IdPropertyAttribute>();
 
-                  EditableDataModel l2edmValue;
-                  if (idAttribute != null) {
-                     idPropertyInfo = l1edmValue.GetType().GetProperty(idAttribute.Name);
-                     l2edmValue = l2q?.FirstOrDefault((edm) => Equals(edm.GetType().GetProperty(idAttribute.Name).GetValue(edm), idPropertyInfo.GetValue(l1edmValue)));
-                  } else
-                     l2edmValue = l2q?.FirstOrDefault((edm) => edm.GetTrackedHashCode(true) == l1edmValue.GetTrackedHashCode(true));
+               EditableDataModel l2edmValue;
+               if (idAttribute != null) {
+                  idPropertyInfo = l1edmValue.GetType().GetProperty(idAttribute.Name);
+                  l2edmValue = l2q?.FirstOrDefault((edm) => Equals(edm.GetType().GetProperty(idAttribute.Name).GetValue(edm), idPropertyInfo.GetValue(l1edmValue)));
+               } else
+                  l2edmValue = l2q?.FirstOrDefault((edm) => edm.GetTrackedHashCode(true) == l1edmValue.GetTrackedHashCode(true));
 
-                  if (l2edmValue == null) {
-                     EditableDataModelChangeHistoryEntry temp = CompareEditableDataModel(l1edmValue, (EditableDataModel)null, true, applyHistoryToModel);
-                     temp.PropertyName = i.ToString();
-                     temp.PropertyValueType = l1edmValue.GetType();
-                     temp.PropertyOwnerType = l1.GetType();
-                     temp.OldValue = l1edmValue;
-                     temp.NewValue = l2edmValue;
+               if (l2edmValue == null) {
+                  EditableDataModelChangeHistoryEntry entry = CompareEditableDataModel(l1edmValue, (EditableDataModel)null, true, applyHistoryToModel);
+                  entry.PropertyName = i.ToString();
+                  entry.PropertyValueType = l1edmValue.GetType();
+                  entry.PropertyOwnerType = l1.GetType();
+                  entry.OldValue = l1edmValue;
+                  entry.NewValue = l2edmValue;
 
-                     history.ChangedItems.Add(temp);
-                  }
+                  history.ChangedItems.Add(entry);
                }
             }
          }
 
          for (int i = 0; i < l2?.Count; i++) {
-            if (l2?.Cast<EditableDataModel>() is IEnumerable<EditableDataModel> l2q) {
-               object l2o = l2[i];
-               if (l2o is EditableDataModel l2edmValue) {
-                  System.Reflection.PropertyInfo idPropertyInfo;
-                  IEnumerable<EditableDataModel> l1q = l1?.Cast<EditableDataModel>();
-                  IdPropertyAttribute idAttribute = l2edmValue.GetType().GetCustomAttribute<IdPropertyAttribute>();
+            if (l2[i] is EditableDataModel l2edmValue) {
+               PropertyInfo idPropertyInfo;
+               IEnumerable<EditableDataModel> l1q = l1?.Cast<EditableDataModel>();
+               IdPropertyAttribute idAttribute = l2edmValue.GetType().GetCustomAttribute<IdPropertyAttribute>();
 
-                  EditableDataModel l1edmValue;
-                  if (idAttribute != null) {
-                     idPropertyInfo = l2edmValue.GetType().GetProperty(idAttribute.Name);
-                     l1edmValue = l1q?.FirstOrDefault((edm) => Equals(edm.GetType().GetProperty(idAttribute.Name).GetValue(edm), idPropertyInfo.GetValue(l2edmValue)));
-                  } else
-                     l1edmValue = l1q?.FirstOrDefault((edm) => edm.GetTrackedHashCode(true) == l2edmValue.GetTrackedHashCode(true));
+               EditableDataModel l1edmValue;
+               if (idAttribute != null) {
+                  idPropertyInfo = l2edmValue.GetType().GetProperty(idAttribute.Name);
+                  l1edmValue = l1q?.FirstOrDefault((edm) => Equals(edm.GetType().GetProperty(idAttribute.Name).GetValue(edm), idPropertyInfo.GetValue(l2edmValue)));
+               } else
+                  l1edmValue = l1q?.FirstOrDefault((edm) => edm.GetTrackedHashCode(true) == l2edmValue.GetTrackedHashCode(true));
 
-                  if (l1edmValue == null) {
-                     EditableDataModelChangeHistoryEntry temp = CompareEditableDataModel(null, l2edmValue, includeUnchanged, applyHistoryToModel);
-                     temp.PropertyName = i.ToString();
-                     temp.PropertyValueType = l2edmValue.GetType();
-                     temp.PropertyOwnerType = l2.GetType();
-                     temp.OldValue = l1edmValue;
-                     temp.NewValue = l2edmValue;
+               if (l1edmValue == null) {
+                  EditableDataModelChangeHistoryEntry entry = CompareEditableDataModel(null, l2edmValue, includeUnchanged, applyHistoryToModel);
+                  entry.PropertyName = i.ToString();
+                  entry.PropertyValueType = l2edmValue.GetType();
+                  entry.PropertyOwnerType = l2.GetType();
+                  entry.OldValue = l1edmValue;
+                  entry.NewValue = l2edmValue;
 
-                     history.ChangedItems.Add(temp);
-                  } else {
-                     EditableDataModelChangeHistoryEntry temp = CompareEditableDataModel(l1edmValue, l2edmValue, includeUnchanged, applyHistoryToModel);
-                     temp.PropertyName = i.ToString();
-                     temp.PropertyValueType = l2edmValue.GetType();
-                     temp.PropertyOwnerType = l1.GetType();
-                     temp.OldValue = l1edmValue;
-                     temp.NewValue = l2edmValue;
+                  history.ChangedItems.Add(entry);
+               } else {
+                  EditableDataModelChangeHistoryEntry entry = CompareEditableDataModel(l1edmValue, l2edmValue, includeUnchanged, applyHistoryToModel);
+                  entry.PropertyName = i.ToString();
+                  entry.PropertyValueType = l2edmValue.GetType();
+                  entry.PropertyOwnerType = l1.GetType();
+                  entry.OldValue = l1edmValue;
+                  entry.NewValue = l2edmValue;
 
-                     if (temp.ChangeType != ChangeTypes.None) {
-                        history.ChangedItems.Add(temp);
-                     }
+                  if (entry.ChangeType != ChangeTypes.None) {
+                     history.ChangedItems.Add(entry);
                   }
                }
             }
