@@ -228,8 +228,8 @@ namespace Calvivan.Wpf.Core.DataModels
         public static T Initialize<T>(T editableDataModel) where T : EditableDataModel
         {
             if (editableDataModel is null) { throw new ArgumentNullException(nameof(editableDataModel)); }
-            ((EditableDataModel)editableDataModel).BeginInit();
-            ((EditableDataModel)editableDataModel).EndInit();
+            editableDataModel.BeginInit();
+            editableDataModel.EndInit();
             return editableDataModel;
         }
         internal void EditableDataModel_ModelPropertyChanged(DependencyProperty property, object newValue)
@@ -344,10 +344,10 @@ namespace Calvivan.Wpf.Core.DataModels
                     };
 
                     // Watch for changes to lists if our tracked property contains a collection item
-                    if (e.OldValue is IEnumerable oEnumerable)
+                    if (e.OldValue is IEnumerable)
                     {
-                        if (e.OldValue is INotifyCollectionChanged && oEnumerable.Cast<EditableDataModel>() is not null)
-                        { (e.OldValue as INotifyCollectionChanged).CollectionChanged -= editableDataModel._collectionChangedHandlers.GetValueOrDefault(e.Property); }
+                        if (e.OldValue is INotifyCollectionChanged oldNotifier)
+                        { oldNotifier.CollectionChanged -= editableDataModel._collectionChangedHandlers.GetValueOrDefault(e.Property); }
                     }
                     if (e.NewValue is IEnumerable nEnumerable)
                     {
@@ -624,7 +624,7 @@ namespace Calvivan.Wpf.Core.DataModels
                 IList objSourceList = (IList)objSource;
                 if (objType.IsArray)
                 {
-                    objClone = Activator.CreateInstance(objType, (objSourceList).Count);
+                    objClone = Activator.CreateInstance(objType, objSourceList.Count);
                     for (int i = 0; i < objSourceList.Count; i++)
                     {
                         ((IList)objClone)[i] = DeepCopyPropertyValue(objSourceList[i]);
