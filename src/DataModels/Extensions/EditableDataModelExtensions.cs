@@ -59,7 +59,7 @@ namespace Calvivan.Wpf.Core.DataModels.Extensions
                 // Keeps item subscriptions in step with collection edits. It then has the source
                 // model, not the new instance, recheck changes and validity and raise
                 // ModelPropertyChanged for this property.
-                Action<object, NotifyCollectionChangedEventArgs> propertyHandler = (sender, e) =>
+                NotifyCollectionChangedEventHandler propertyHandler = (sender, e) =>
                 {
                     // Removed and replaced items stop reporting validity and property changes to the
                     // source model. A Reset carries no old items.
@@ -92,13 +92,12 @@ namespace Calvivan.Wpf.Core.DataModels.Extensions
 
                 // Only collections that raise change notifications and hold EditableDataModel
                 // items are wired; other values are just set.
-                if (originalPropertyValue is INotifyCollectionChanged)
+                if (originalPropertyValue is INotifyCollectionChanged notifier)
                 {
-                    NotifyCollectionChangedEventHandler handler = (sender, e) => propertyHandler.Invoke(sender, e);
                     if (originalPropertyValue is IEnumerable<EditableDataModel> origEditDataModelItems)
                     {
-                        (originalPropertyValue as INotifyCollectionChanged).CollectionChanged -= handler;
-                        (originalPropertyValue as INotifyCollectionChanged).CollectionChanged += handler;
+                        notifier.CollectionChanged -= propertyHandler;
+                        notifier.CollectionChanged += propertyHandler;
                         // Items already in the copied collection get the same single subscription
                         // to the source model as items added later.
                         for (int j = 0; j < origEditDataModelItems.Count(); j++)
