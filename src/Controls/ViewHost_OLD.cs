@@ -37,7 +37,7 @@ namespace Calvivan.Wpf.Core.Controls
 		/// </summary>
 		private static void ActiveViewNamePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is ViewHost_OLD) (d as ViewHost_OLD).NavigateTo((d as ViewHost_OLD).ActiveViewName);
+            if (d is ViewHost_OLD viewHost) viewHost.NavigateTo(viewHost.ActiveViewName);
         }
 		#endregion Event Handlers
 

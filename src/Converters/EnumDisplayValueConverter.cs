@@ -15,9 +15,8 @@ namespace Calvivan.Wpf.Core.Converters
 	{
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			if (value is Enum)
+			if (value is Enum baseValue)
 			{
-				Enum baseValue = value as Enum;
 				// Reads the DescriptionAttribute on the enum field whose name matches the value;
 				// the result is null when none is declared, or when no field has that name (combined
 				// flags, an undefined number).
@@ -30,7 +29,7 @@ namespace Calvivan.Wpf.Core.Converters
 					case "Value":
 						// Returns the number behind the value in the enum's underlying type, e.g.
 						// a byte-backed member 3 becomes the byte 3.
-						return System.Convert.ChangeType((Enum)baseValue, Enum.GetUnderlyingType(baseValue.GetType()));
+						return System.Convert.ChangeType(baseValue, Enum.GetUnderlyingType(baseValue.GetType()));
 					default:
 						return value.ToString();
 				}
