@@ -7,7 +7,7 @@ using System;
 namespace Calvivan.Wpf.Core.DataModels.Attributes
 {
     /// <summary>
-    ///   Specifies that an enitity does not store its Id as an 'Id'.
+    ///   Specifies that an entity does not store its Id as an 'Id'.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
     public sealed class IdPropertyAttribute : Attribute
