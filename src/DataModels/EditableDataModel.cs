@@ -431,9 +431,9 @@ namespace Calvivan.Wpf.Core.DataModels
                         }
                         for (int j = 0; j < dst.Count; j++)
                         {
-                            if (dst[j] is EditableDataModel)
+                            if (dst[j] is EditableDataModel dstModel)
                             {
-                                if (((EditableDataModel)dst[j]).HasChanges)
+                                if (dstModel.HasChanges)
                                 {
                                     hasChanges = true;
                                     break;
@@ -619,9 +619,8 @@ namespace Calvivan.Wpf.Core.DataModels
             // Return immediately for simple data types - strings are immutable and need no deep copies
             if (objType.IsValueType || objType.IsEnum || objType.Equals(typeof(string))) { return objSource; }
             object objClone = null;
-            if (objSource is IList)
+            if (objSource is IList objSourceList)
             {
-                IList objSourceList = (IList)objSource;
                 if (objType.IsArray)
                 {
                     objClone = Activator.CreateInstance(objType, objSourceList.Count);
